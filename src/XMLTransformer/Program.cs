@@ -22,7 +22,7 @@ namespace XMLTransformer
             }
             else
             {
-                Application.Run(new Form3());
+                Application.Run(new Form2());
             }
         }
 
