@@ -116,7 +116,7 @@ namespace MSXML2
             catch (Exception ex)
             {
                 node = new XmlDocument();
-                error.errorCode = ex.HResult != 0 ? ex.HResult : -1;
+                error.errorCode = ex.HResult;
                 error.reason = ex.Message;
                 return false;
             }
