@@ -59,11 +59,13 @@ namespace XMLTransformer
                 string[] files = Directory.GetFiles((sDir), "*.xsl", SearchOption.AllDirectories);
                 int nLength = files.Length;
                 bool bFound = false;
+                bool bMerged;
                 // Each pass merges every included file it can find in the folder tree, and the
-                // loop repeats while any include tag still remains, so files included from within
-                // included files get merged on later passes.
+                // loop repeats while any include tag still remains and the pass merged a file, so
+                // files included from within included files get merged on later passes.
                 do
                 {
+                    bMerged = false;
                     for (int j = 0; j < nLength; j++)
                     {
                         string sPath = files[j].ToString();
@@ -80,6 +82,7 @@ namespace XMLTransformer
                             if (bFound)
                             {
                                 string ssXSL = GetAndCacheTransform(ref sXSL, sPath, hRefStr);
+                                bMerged = true;
                             }
                         }
                     }
@@ -91,7 +94,7 @@ namespace XMLTransformer
                         // from disk again.
                         cachedTransforms.Clear();
                     }
-                } while (bFound);
+                } while (bFound && bMerged);
 
                 int j1 = 0;
                 j1 = sXSL.IndexOf("Fsi");

@@ -113,6 +113,7 @@ namespace XMLTransformer
                     long size = FI.Length / 1024;
 
                     itemDoc = new DOMDocument60Class();
+                    itemDoc.async = false;
                     //Load the xml data
                     itemDoc.load(DCR);
 
@@ -141,7 +142,7 @@ namespace XMLTransformer
                             if (itemDoc.parseError.errorCode != 0)
                             {
                                 loError = itemDoc.parseError;
-                                ErrorLog("You have error " + loError.reason);
+                                throw new Exception("You have error " + loError.reason);
                             }
                             else
                             {
@@ -150,7 +151,7 @@ namespace XMLTransformer
                                 if (loXSLDom.parseError.errorCode != 0)
                                 {
                                     loXSLError = loXSLDom.parseError;
-                                    ErrorLog("You have error " + loXSLError.reason);
+                                    throw new Exception("You have error " + loXSLError.reason);
                                 }
                                 else
                                 {
@@ -161,6 +162,7 @@ namespace XMLTransformer
                         catch (Exception ex)
                         {
                             ErrorLog("Error In doOperation() else condition: " + ex);
+                            throw;
                         }
                     }
 
@@ -336,7 +338,7 @@ namespace XMLTransformer
             }
             catch (Exception ex)
             {
-
+                throw;
             }
 
             return xslDoc; // return the loaded xsltDoc

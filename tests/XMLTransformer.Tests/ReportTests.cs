@@ -148,6 +148,20 @@ public class ReportTests
         Assert.False(developer.IsDisposed);
         developer.Dispose();
         Assert.False(File.Exists(f[2]));
+
+        // A stylesheet that does not parse, or does not compile, is an error too, not an empty report.
+        foreach (string xsl in new[] { Xsl.Replace("</xsl:stylesheet>", ""), Xsl.Replace("Report of", "<xsl:bogus/>") })
+        {
+            string[] g = Files(Dcr(3));
+            File.WriteAllText(g[0], xsl);
+            Form1 form = new Form1(new[] { g[0], g[1], g[2], "Plot", "1", "0" });
+            form.Show();
+            Label text = (Label)form.Controls["lblMsg"];
+            Pump(() => form.IsDisposed || text.Text.StartsWith("There is an Error"));
+            Assert.False(form.IsDisposed);
+            Assert.False(File.Exists(g[2]));
+            form.Dispose();
+        }
     }
 
     [Fact]
@@ -187,6 +201,14 @@ public class ReportTests
         Assert.DoesNotContain("si_", merged.ToLower());
         Assert.Contains("<xsl:template name=\"FAR_Word\">", merged);
         Assert.Contains("Area of Plot 7: 3 items", File.ReadAllText(report));
+
+        // An include by a subfolder path is not merged: the pass ends, and the XSLT processor resolves it.
+        File.Delete(report);
+        File.WriteAllText(Path.Combine(dir, "sub", "word.xsl"), "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:template name=\"Word\">Sub of </xsl:template></xsl:stylesheet>");
+        File.WriteAllText(main, Xsl.Replace("<xsl:template match=\"/\">", "<xsl:include href=\"sub/word.xsl\"/><xsl:template match=\"/\">").Replace("Report of", "<xsl:call-template name=\"Word\"/>"));
+        Assert.Equal(0, WithDialogsClosed(form, ((Button)form.Controls["btnTransform"]).PerformClick));
+        Pump(() => File.Exists(report) && Application.OpenForms.OfType<Form1>().Count() == 0);
+        Assert.Contains("Sub of Plot 7: 3 items", File.ReadAllText(report));
         form.Dispose();
     }
 
