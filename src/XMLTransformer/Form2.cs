@@ -119,8 +119,8 @@ namespace XMLTransformer
                 }
 
                 // Always overwrites XSL.xsl in the main stylesheet's folder.
-                string sOutputPath = sDir + "\\XSL.xsl";
-                using (FileStream fsNew = new FileStream(sOutputPath, FileMode.Create, FileAccess.Write))
+                string sXSLTFile = sDir + "\\XSL.xsl";
+                using (FileStream fsNew = new FileStream(sXSLTFile, FileMode.Create, FileAccess.Write))
                 {
                     using (StreamWriter swNew = new StreamWriter(fsNew, Encoding.UTF8))
                     {
@@ -130,27 +130,25 @@ namespace XMLTransformer
                     }
                 }
                 // For C:\r\main.xsl this gives C:\r\main.html, and the display name "main".
-                string sOutPutPath = fi.DirectoryName + "\\" + Path.GetFileNameWithoutExtension(this.txtXSL.Text.ToString()) + ".html";
-                FileInfo fi1111 = new FileInfo(sOutPutPath);
+                string sHTML = fi.DirectoryName + "\\" + Path.GetFileNameWithoutExtension(this.txtXSL.Text.ToString()) + ".html";
+                FileInfo fiHTML = new FileInfo(sHTML);
 
 
-                string sXSLTFile = sOutputPath;
                 string sDCR = this.txtDCR.Text.ToString();
-                string sHTML = sOutPutPath;
-                string sDisplayXSLT = fi1111.Name;
+                string sDisplayXSLT = fiHTML.Name;
                 sDisplayXSLT = sDisplayXSLT.Replace(".html", "");
-                Int32 nPlotAreaReport = 1;
-                Int32 nUnitsType = 0;
+                Int32 nDeveloper = 1;
+                Int32 nFromAutoDCR = 0;
 
                 // Form1 receives its arguments in this order.
                 string[] args =
                 {
-                    sXSLTFile, sDCR, sHTML,sDisplayXSLT,nPlotAreaReport.ToString(),nUnitsType.ToString()
+                    sXSLTFile, sDCR, sHTML,sDisplayXSLT,nDeveloper.ToString(),nFromAutoDCR.ToString()
                 };
 
 
-                Form1 fLeftRight = new Form1(args);
-                fLeftRight.Show();
+                Form1 frmReport = new Form1(args);
+                frmReport.Show();
             }
             catch (Exception exp)
             {
