@@ -21,7 +21,7 @@ namespace XMLTransformer
         /// <summary>
         /// Keyed by the full path of an included file. Holds that file's text after cleaning.
         /// </summary>
-        private Dictionary<string, string> cachedTransforms = new Dictionary<string, string>();
+        private Dictionary<string, string> cachedIncludes = new Dictionary<string, string>();
 
         private void btnDCR_Click(object sender, EventArgs e)
         {
@@ -81,7 +81,7 @@ namespace XMLTransformer
                             bFound = FindIncludeString(sXSL, hRefStr);
                             if (bFound)
                             {
-                                string ssXSL = GetAndCacheTransform(ref sXSL, sPath, hRefStr);
+                                MergeAndCacheInclude(ref sXSL, sPath, hRefStr);
                                 bMerged = true;
                             }
                         }
@@ -92,7 +92,7 @@ namespace XMLTransformer
                     {
                         // The cache is emptied between passes, so each pass reads included files
                         // from disk again.
-                        cachedTransforms.Clear();
+                        cachedIncludes.Clear();
                     }
                 } while (bFound && bMerged);
 
@@ -187,27 +187,26 @@ namespace XMLTransformer
         /// collapsed before comment removal and again after it, to merge the spaces the removed
         /// comments leave behind.
         /// </summary>
-        private string GetAndCacheTransform(ref string sXSL_MainList,string xslt,string hRef)
+        private string MergeAndCacheInclude(ref string sMainXSL,string sIncludePath,string hRef)
         {
             string strRef;
-            if (!cachedTransforms.TryGetValue(xslt, out strRef))
+            if (!cachedIncludes.TryGetValue(sIncludePath, out strRef))
             {
-                string sXSLFileName = File.ReadAllText(xslt);
+                string sXSLText = File.ReadAllText(sIncludePath);
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                RemoveHeadStringsFromXsl(ref sXSLFileName);
-                RemoveBlankSpacesFromXSL(ref sXSLFileName);
-                RemoveCommentFromXSL(ref sXSLFileName);
-                RemoveBlankSpacesFromXSL(ref sXSLFileName);
+                RemoveHeadStringsFromXsl(ref sXSLText);
+                RemoveBlankSpacesFromXSL(ref sXSLText);
+                RemoveCommentFromXSL(ref sXSLText);
+                RemoveBlankSpacesFromXSL(ref sXSLText);
 
-                MergeStringsFromFiles(ref sXSL_MainList, sXSLFileName,GetIncludeString(sXSL_MainList, hRef));
-                strRef = sXSLFileName;
-                cachedTransforms.Add(xslt, strRef);
+                MergeStringsFromFiles(ref sMainXSL, sXSLText,GetIncludeString(sMainXSL, hRef));
+                strRef = sXSLText;
+                cachedIncludes.Add(sIncludePath, strRef);
             }
             else
             {
-                string sXSLFileName = strRef;
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                MergeStringsFromFiles(ref sXSL_MainList, sXSLFileName, GetIncludeString(sXSL_MainList, hRef));
+                MergeStringsFromFiles(ref sMainXSL, strRef, GetIncludeString(sMainXSL, hRef));
             }
 
 
