@@ -52,11 +52,10 @@ namespace XMLTransformer
             try
             {
                 bIsOperationRunning = true;
-                FileInfo fi = new FileInfo(this.txtXSL.Text.ToString());
+                FileInfo fi = new FileInfo(this.txtXSL.Text);
                 string sDir = fi.DirectoryName;
-                string sXSL = File.ReadAllText(this.txtXSL.Text.ToString());
-                DirectoryInfo di = new DirectoryInfo(sDir);
-                string[] files = Directory.GetFiles((sDir), "*.xsl", SearchOption.AllDirectories);
+                string sXSL = File.ReadAllText(this.txtXSL.Text);
+                string[] files = Directory.GetFiles(sDir, "*.xsl", SearchOption.AllDirectories);
                 int nLength = files.Length;
                 bool bFound = false;
                 bool bMerged;
@@ -68,10 +67,10 @@ namespace XMLTransformer
                     bMerged = false;
                     for (int j = 0; j < nLength; j++)
                     {
-                        string sPath = files[j].ToString();
+                        string sPath = files[j];
                         // The comparison is an exact text match, so the main stylesheet is skipped
                         // only when its path is spelled the same way as the search result.
-                        if (sPath != this.txtXSL.Text.ToString())
+                        if (sPath != this.txtXSL.Text)
                         {
                             FileInfo fi1 = new FileInfo(sPath);
                             // A match needs this exact form: the bare file name and no space
@@ -130,11 +129,11 @@ namespace XMLTransformer
                     }
                 }
                 // For C:\r\main.xsl this gives C:\r\main.html, and the display name "main".
-                string sHTML = fi.DirectoryName + "\\" + Path.GetFileNameWithoutExtension(this.txtXSL.Text.ToString()) + ".html";
+                string sHTML = fi.DirectoryName + "\\" + Path.GetFileNameWithoutExtension(this.txtXSL.Text) + ".html";
                 FileInfo fiHTML = new FileInfo(sHTML);
 
 
-                string sDCR = this.txtDCR.Text.ToString();
+                string sDCR = this.txtDCR.Text;
                 string sDisplayXSLT = fiHTML.Name;
                 sDisplayXSLT = sDisplayXSLT.Replace(".html", "");
                 Int32 nDeveloper = 1;

@@ -178,7 +178,7 @@ namespace XMLTransformer
                     if (FromAutoDCR == 0)
                     {
                         objReader = new StreamReader(Output);
-                        strOut = objReader.ReadToEnd().ToString();
+                        strOut = objReader.ReadToEnd();
                         objReader.Close();
                         using (FileStream fs = new FileStream(Output, FileMode.Create, FileAccess.Write))
                         {
@@ -191,7 +191,7 @@ namespace XMLTransformer
                         }
 
                         objReader = new StreamReader(Output);
-                        strOut = objReader.ReadToEnd().ToString();
+                        strOut = objReader.ReadToEnd();
                         objReader.Close();
                         strOut = strOut.Replace("<META http-equiv=\"Content-Type\" content=\"text/html; charset=UTF-16\">", "");
                         strOut = strOut.Replace("<META http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\">", "");
@@ -551,8 +551,6 @@ namespace XMLTransformer
         }
         public string CreateDirectory(string sDirName)
         {
-            string s = clsConfigReader.GetAutoDCRPath();
-
             string user = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
 
             RemoveDirectorySecurity(clsConfigReader.GetAutoDCRPath(), user, FileSystemRights.ReadData, AccessControlType.Allow);
