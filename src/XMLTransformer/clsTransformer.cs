@@ -30,7 +30,6 @@ namespace XMLTransformer
         static Dictionary<string, XslCompiledTransform> cachedTransforms = new Dictionary<string, XslCompiledTransform>(); // cached transforms
         string logPath;
         private DOMDocument60 itemDoc;
-        long iNodeCnt1;
         private bool bSuceess = true;
 
         public clsTransformer(string sXsl, string sDCR, string sOutput, string sReportName, int bDeveloper,int bFromAutoDCR)
@@ -85,8 +84,6 @@ namespace XMLTransformer
             StringWriter sw;
             XslCompiledTransform xslDOM;
             DOMDocument60 loXSLDom = null;
-            IXMLDOMParseError loError;
-            IXMLDOMParseError loXSLError;
             StreamReader objReader;
             try
             {
@@ -119,9 +116,9 @@ namespace XMLTransformer
 
                     iNode = itemDoc.getElementsByTagName("RALNETEC_DOCUMENT").nextNode();
 
-                    int TotleNodes = iNode.selectNodes("descendant::*").length;
-                    iNodeCnt = TotleNodes;
-                    if (TotleNodes > 105000)
+                    int TotalNodes = iNode.selectNodes("descendant::*").length;
+                    iNodeCnt = TotalNodes;
+                    if (TotalNodes > 105000)
                     {
                         sw = new StringWriter();
                         xslDOM = GetAndCacheTransform(XSL);
@@ -141,8 +138,7 @@ namespace XMLTransformer
                             itemDoc.async = false;
                             if (itemDoc.parseError.errorCode != 0)
                             {
-                                loError = itemDoc.parseError;
-                                throw new Exception("You have error " + loError.reason);
+                                throw new Exception("You have error " + itemDoc.parseError.reason);
                             }
                             else
                             {
@@ -150,8 +146,7 @@ namespace XMLTransformer
                                 loXSLDom.load(XSL);
                                 if (loXSLDom.parseError.errorCode != 0)
                                 {
-                                    loXSLError = loXSLDom.parseError;
-                                    throw new Exception("You have error " + loXSLError.reason);
+                                    throw new Exception("You have error " + loXSLDom.parseError.reason);
                                 }
                                 else
                                 {
@@ -564,9 +559,9 @@ namespace XMLTransformer
             RemoveDirectorySecurity(sFolder, user, FileSystemRights.ReadData, AccessControlType.Allow);
             return sFolder;
         }
-        public static void RemoveDirectorySecurity(string FileName, string Account, FileSystemRights Rights, AccessControlType ControlType)
+        public static void RemoveDirectorySecurity(string DirectoryName, string Account, FileSystemRights Rights, AccessControlType ControlType)
         {
-            var dInfo = new DirectoryInfo(FileName);
+            var dInfo = new DirectoryInfo(DirectoryName);
 
             var dSecurity = dInfo.GetAccessControl();
             dSecurity.RemoveAccessRule(new FileSystemAccessRule(Account, Rights, ControlType));
