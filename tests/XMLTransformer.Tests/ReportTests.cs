@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using XMLTransformer;
 using Xunit;
 
-// The jobs of ../shared/JOBS.md. The command-line runs start the built XMLTransformer.exe as the user
+// One test per job. The command-line runs start the built XMLTransformer.exe as the user
 // does; the window checks drive Form1 and Form2 in this process, which loads Interop.MSXML2 from the
 // exe's resources as Program.Main does.
 public class ReportTests
@@ -81,7 +81,7 @@ public class ReportTests
     }
 
     [Fact]
-    public void J1a_DeveloperReportIsTheTransformRewrittenAsUtf8()
+    public void DeveloperReportIsTheTransformRewrittenAsUtf8()
     {
         string[] f = Files(Dcr(3));
         Assert.True(Run(Exe, f, "1", "0"));
@@ -94,7 +94,7 @@ public class ReportTests
     }
 
     [Fact]
-    public void J1b_UserReportIsEncryptedAndHandedToTheViewer()
+    public void UserReportIsEncryptedAndHandedToTheViewer()
     {
         string[] f = Files(Dcr(3));
         Assert.True(Run(Exe, f, "0", "0"));
@@ -105,7 +105,7 @@ public class ReportTests
     }
 
     [Fact]
-    public void J1c_FromAutoDcrWritesTheReportOnceUnencrypted()
+    public void FromAutoDcrWritesTheReportOnceUnencrypted()
     {
         string[] f = Files(Dcr(3));
         Assert.True(Run(Exe, f, "0", "1"));
@@ -116,7 +116,7 @@ public class ReportTests
     }
 
     [Fact]
-    public void J1d_LargeDcrGoesThroughXslCompiledTransform()
+    public void LargeDcrGoesThroughXslCompiledTransform()
     {
         string[] f = Files(Dcr(105000));
         Assert.True(Run(Exe, f, "1", "0"));
@@ -127,7 +127,7 @@ public class ReportTests
     }
 
     [Fact]
-    public void J1e_ErrorKeepsTheWindowWithOkOrRedText()
+    public void ErrorKeepsTheWindowWithOkOrRedText()
     {
         string[] f = Files("<?xml version=\"1.0\"?><OTHER><NAME/></OTHER>");
         Form1 user = new Form1(new[] { f[0], f[1], f[2], "Plot", "0", "0" });
@@ -165,7 +165,7 @@ public class ReportTests
     }
 
     [Fact]
-    public void J3_AutoScrutinyClosesTheErrorWindow()
+    public void AutoScrutinyClosesTheErrorWindow()
     {
         string[] f = Files("not xml");
         string exe = Path.Combine(Path.GetDirectoryName(f[0]), "XMLTransformer.exe");
@@ -176,7 +176,7 @@ public class ReportTests
     }
 
     [Fact]
-    public void J2b_TransformMergesIncludesThenWritesTheReport()
+    public void TransformMergesIncludesThenWritesTheReport()
     {
         string[] f = Files(Dcr(3));
         string dir = Path.GetDirectoryName(f[0]);
@@ -213,7 +213,7 @@ public class ReportTests
     }
 
     [Fact]
-    public void J2c_J2d_ErrorsAndClosingShowAMessageBox()
+    public void ErrorsAndClosingShowAMessageBox()
     {
         Form2 form = new Form2();
         form.Show();
